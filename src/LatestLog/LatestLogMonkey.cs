@@ -250,7 +250,7 @@ namespace LatestLog
             string? newestLog = null;
             var newestWriteTime = DateTime.MinValue;
 
-            foreach (var log in Directory.EnumerateFiles(directory, "*.log"))
+            foreach (var log in Directory.EnumerateFiles(directory, "*.log").Where(file => !Path.GetFileName(file).Equals(LatestLogName, StringComparison.OrdinalIgnoreCase)))
             {
                 var writeTime = File.GetLastWriteTimeUtc(log);
 
