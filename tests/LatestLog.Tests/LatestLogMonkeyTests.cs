@@ -155,6 +155,9 @@ namespace LatestLog.Tests
                 .ToArray()!;
         }
 
+        /// <summary>
+        /// Asserts that the <c>Latest.log</c> link of a folder points at one of its logs.
+        /// </summary>
         private static void AssertLinked(string directory, string log)
         {
             Assert.Equal(Path.Combine(directory, log), new FileInfo(Path.Combine(directory, "Latest.log")).LinkTarget);
