@@ -1,4 +1,3 @@
-using MonkeyLoader.Configuration;
 using System;
 using System.IO;
 using System.Linq;
