@@ -349,7 +349,7 @@ namespace LatestLog
                 .Select(file => (Name: Path.GetFileName(file), Path: file, WriteTime: File.GetLastWriteTimeUtc(file)))
                 .ToArray()
                 .OrderByDescending(log => TimestampedName.IsMatch(GetNameSuffix(log.Name)))
-                .ThenByDescending(log => GetNameSuffix(log.Name), StringComparer.Ordinal)
+                .ThenByDescending(log => TimestampedName.IsMatch(GetNameSuffix(log.Name)) ? GetNameSuffix(log.Name) : string.Empty, StringComparer.Ordinal)
                 .ThenByDescending(log => log.WriteTime)
                 .Select(log => log.Path)
                 .ToArray();

@@ -65,18 +65,18 @@ namespace LatestLog.Tests
         [Fact]
         public void EngineInitKeepsNewestLogsByNameAndDeletesTheRest()
         {
-            // NewestFirst puts names with a timestamp after their last underscore first, newest name first, whatever the write times.
-            string[] logs = ["2026-01-01T00-00-00.log", "PC_2026-01-02T00-00-00.log", "notes.log", "2026-01-03T00-00-00.log"];
-            WriteLogs(GameLogs, logs);
-            WriteLogs(MonkeyLoaderLogs, logs);
+            // NewestFirst puts names with a timestamp after their last underscore first, newest name first, whatever the write times;
+            // the rest follow, newest written first.
+            WriteLogs(GameLogs, "PC - 2026-01-01 00_00_59.log", "PC - 2026-01-02 00_00_00.log", "PC - 2026-01-03 00_00_30.log");
+            WriteLogs(MonkeyLoaderLogs, "2026-01-01T00-00-00.log", "PC_2026-01-02T00-00-00.log", "notes.log", "2026-01-03T00-00-00.log");
 
             Assert.True(_monkey.RunEngineInit());
-            Assert.Equal(4, LogNames(GameLogs).Length);
+            Assert.Equal(4, LogNames(MonkeyLoaderLogs).Length);
 
             Config.LogsToKeep.TrySetValue(2, "Load");
 
             Assert.True(_monkey.RunEngineInit());
-            Assert.Equal(["2026-01-03T00-00-00.log", "PC_2026-01-02T00-00-00.log"], LogNames(GameLogs));
+            Assert.Equal(["PC - 2026-01-02 00_00_00.log", "PC - 2026-01-03 00_00_30.log"], LogNames(GameLogs));
             Assert.Equal(["2026-01-03T00-00-00.log", "PC_2026-01-02T00-00-00.log"], LogNames(MonkeyLoaderLogs));
         }
 
