@@ -347,7 +347,6 @@ namespace LatestLog
             return Directory.EnumerateFiles(directory, "*.log")
                 .Where(file => !Path.GetFileName(file).Equals(LatestLogName, StringComparison.OrdinalIgnoreCase))
                 .Select(file => (Name: Path.GetFileName(file), Path: file, WriteTime: File.GetLastWriteTimeUtc(file)))
-                .ToArray()
                 .OrderByDescending(log => TimestampedName.IsMatch(GetNameSuffix(log.Name)))
                 .ThenByDescending(log => TimestampedName.IsMatch(GetNameSuffix(log.Name)) ? GetNameSuffix(log.Name) : string.Empty, StringComparer.Ordinal)
                 .ThenByDescending(log => log.WriteTime)
