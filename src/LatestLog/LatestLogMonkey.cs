@@ -183,24 +183,24 @@ namespace LatestLog
                 return false;
             }
 
-            var target = Path.Combine(Path.GetDirectoryName(logPath)!, LatestLogName);
+            var linkPath = Path.Combine(Path.GetDirectoryName(logPath)!, LatestLogName);
 
-            Logger.Info(() => $"Linking `{target}` to `{logPath}`");
+            Logger.Info(() => $"Linking `{linkPath}` to `{logPath}`");
 
             try
             {
-                if (File.Exists(target) || Directory.Exists(target))
+                if (File.Exists(linkPath) || Directory.Exists(linkPath))
                 {
-                    File.Delete(target);
+                    File.Delete(linkPath);
                 }
             }
             catch (Exception ex)
             {
-                Logger.Error(() => $"Couldn't replace the existing link at {target}:\n{ex}");
+                Logger.Error(() => $"Couldn't replace the existing link at {linkPath}:\n{ex}");
                 return false;
             }
 
-            if (!CreateLink(logPath, target))
+            if (!CreateLink(logPath, linkPath))
             {
                 return false;
             }
@@ -215,21 +215,21 @@ namespace LatestLog
         /// <param name="logDirectory">The log directory whose link should be removed.</param>
         private void RemoveLink(string logDirectory)
         {
-            var target = Path.Combine(AppContext.BaseDirectory, logDirectory, LatestLogName);
+            var linkPath = Path.Combine(AppContext.BaseDirectory, logDirectory, LatestLogName);
 
             try
             {
-                if (!File.Exists(target) && !Directory.Exists(target))
+                if (!File.Exists(linkPath) && !Directory.Exists(linkPath))
                 {
                     return;
                 }
 
-                File.Delete(target);
+                File.Delete(linkPath);
                 Logger.Debug(() => $"Latest log link removed for {logDirectory}.");
             }
             catch (Exception ex)
             {
-                Logger.Error(() => $"Couldn't remove the link at {target}:\n{ex}");
+                Logger.Error(() => $"Couldn't remove the link at {linkPath}:\n{ex}");
             }
         }
 
@@ -355,16 +355,16 @@ namespace LatestLog
         }
 
         /// <summary>
-        /// Creates a link at the given target path that points back at the source.
+        /// Creates a link at the given link path that points back at the source.
         /// </summary>
         /// <param name="source">The path of the file or directory to link to.</param>
-        /// <param name="target">Where to place the link.</param>
+        /// <param name="linkPath">Where to place the link.</param>
         /// <returns><c>true</c> if the link was created, otherwise <c>false</c>.</returns>
-        private bool CreateLink(string source, string target)
+        private bool CreateLink(string source, string linkPath)
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                if (CreateSymbolicLink(target, source, 2))
+                if (CreateSymbolicLink(linkPath, source, 2))
                 {
                     Logger.Debug(() => "Windows symlink created.");
                     return true;
@@ -374,7 +374,7 @@ namespace LatestLog
                 return false;
             }
 
-            if (symlink(source, target) == 0)
+            if (symlink(source, linkPath) == 0)
             {
                 Logger.Debug(() => "Symlink created.");
                 return true;
