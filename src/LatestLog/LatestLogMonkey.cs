@@ -63,7 +63,7 @@ namespace LatestLog
         {
             var linkCreated = true;
 
-            foreach (var (logDirectory, enabled) in EnabledLogDirectories())
+            foreach (var (logDirectory, enabled) in LogDirectories())
             {
                 if (!enabled)
                 {
@@ -162,7 +162,7 @@ namespace LatestLog
         /// Gets every log directory paired with whether its link is enabled.
         /// </summary>
         /// <returns>Each log directory and whether its link has been configured.</returns>
-        private static IEnumerable<(string LogDirectory, bool Enabled)> EnabledLogDirectories()
+        private static IEnumerable<(string LogDirectory, bool Enabled)> LogDirectories()
         {
             yield return (GameLogDirectory, ConfigSection.LinkGameLog.GetValue());
             yield return (MonkeyLoaderLogDirectory, ConfigSection.LinkMonkeyLoaderLog.GetValue());
